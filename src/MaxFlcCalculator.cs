@@ -477,6 +477,7 @@ namespace StarterCalculations
             {
                 current_model_number = convertModelNameToModelNumber(modelName);
             }
+            modelNumberRG = current_model_number;
 
             if (!(Bypassed))
             {
