@@ -619,7 +619,7 @@ namespace StarterCalculations
 
         public double calc_derating(double FLC_result_after_compare_and_lowest_rate)
         {
-            double result = 0.0;
+            double result = FLC_result_after_compare_and_lowest_rate; // a model without derating data keeps its FLC
             double extracted_value = 0.0;
             string[] SixHundredAndThreeModels = { "1220", "1025", "1170", "830", "735", "835", "940", "1070", "1230", "1250", "590", "667", "839", "979", "1134", "629", "564", "387", "287", "202", "503", "444", "315", "233", "163" };
             int i = 0;

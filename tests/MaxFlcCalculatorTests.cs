@@ -171,12 +171,12 @@ namespace StarterCalculations.Tests
         }
 
         [Fact]
-        public void calc_derating_gives_0_for_a_model_not_in_its_list()
+        public void calc_derating_keeps_the_flc_of_a_model_not_in_its_list()
         {
             var c = Duty(50);
-            Lv2012(c, "ST-0100B");
+            Lv2012(c, "ST-0100B", 60);
 
-            Assert.Equal(0, c.calc_derating(1000));
+            Assert.Equal(1000, c.calc_derating(1000));
         }
 
         [Fact]
