@@ -620,14 +620,14 @@ namespace StarterCalculations
         public double calc_derating(double FLC_result_after_compare_and_lowest_rate)
         {
             double result = FLC_result_after_compare_and_lowest_rate; // a model without derating data keeps its FLC
-            double extracted_value = 0.0;
+            double duty_derating = 0.0;
             string[] SixHundredAndThreeModels = { "1220", "1025", "1170", "830", "735", "835", "940", "1070", "1230", "1250", "590", "667", "839", "979", "1134", "629", "564", "387", "287", "202", "503", "444", "315", "233", "163" };
             int i = 0;
 
             double get_left_over_output = 0.0;
-            double summary_get_lt = 0.0;
+            double flc_above_100_duty = 0.0;
             double get_hot_carry_capacity = 0.0;
-            double stable_time_then_duty = 0.0;
+            double derating_per_duty = 0.0;
 
             if (derating_duty_cycle <= 50 & derating_amb_temp <= 40)
             {
@@ -635,89 +635,89 @@ namespace StarterCalculations
             }
             else
             {
-                double increase_val = 0.0;
-                double ratedDutyCycleCurrent = 0.0;
+                double carry_limit_100_duty = 0.0;
+                double carry_limit_50_duty = 0.0;
                 if (derating_modelNumber.ToString().Contains("1220") || derating_modelNumber.ToString().Contains("1134") || derating_modelNumber.ToString().Contains("629") || derating_modelNumber.ToString().Contains("503"))
                 {
-                    ratedDutyCycleCurrent = 990.0;
+                    carry_limit_50_duty = 990.0;
                 }
                 else if (derating_modelNumber.ToString().Contains("1170") || derating_modelNumber.ToString().Contains("979") || derating_modelNumber.ToString().Contains("564") || derating_modelNumber.ToString().Contains("444"))
                 {
-                    ratedDutyCycleCurrent = 890.0;
+                    carry_limit_50_duty = 890.0;
                 }
                 else if (derating_modelNumber.ToString().Contains("1025") || derating_modelNumber.ToString().Contains("839") || derating_modelNumber.ToString().Contains("387") || derating_modelNumber.ToString().Contains("315"))
                 {
-                    ratedDutyCycleCurrent = 725.0;
+                    carry_limit_50_duty = 725.0;
                 }
                 else if (derating_modelNumber.ToString().Contains("830") || derating_modelNumber.ToString().Contains("667") || derating_modelNumber.ToString().Contains("287") || derating_modelNumber.ToString().Contains("233"))
                 {
-                    ratedDutyCycleCurrent = 620.0;
+                    carry_limit_50_duty = 620.0;
                 }
                 else if (derating_modelNumber.ToString().Contains("735") || derating_modelNumber.ToString().Contains("590") || derating_modelNumber.ToString().Contains("202") || derating_modelNumber.ToString().Contains("163"))
                 {
-                    ratedDutyCycleCurrent = 610.0;
+                    carry_limit_50_duty = 610.0;
                 }
 
                 if (derating_modelNumber.ToString().Contains("1220") || derating_modelNumber.ToString().Contains("1134") || derating_modelNumber.ToString().Contains("629") || derating_modelNumber.ToString().Contains("503"))
                 {
                     if (Bypassed)
                     {
-                        increase_val = 1370.0;
+                        carry_limit_100_duty = 1370.0;
                     }
                     else
                     {
-                        increase_val = 637.0;
+                        carry_limit_100_duty = 637.0;
                     }
                 }
                 else if (derating_modelNumber.ToString().Contains("1170") || derating_modelNumber.ToString().Contains("979") || derating_modelNumber.ToString().Contains("564") || derating_modelNumber.ToString().Contains("444"))
                 {
                     if (Bypassed)
                     {
-                        increase_val = 1280.0;
+                        carry_limit_100_duty = 1280.0;
                     }
                     else
                     {
-                        increase_val = 582.0;
+                        carry_limit_100_duty = 582.0;
                     }
                 }
                 else if (derating_modelNumber.ToString().Contains("1025") || derating_modelNumber.ToString().Contains("839") || derating_modelNumber.ToString().Contains("387") || derating_modelNumber.ToString().Contains("315"))
                 {
                     if (Bypassed)
                     {
-                        increase_val = 1169.0;
+                        carry_limit_100_duty = 1169.0;
                     }
                     else
                     {
-                        increase_val = 421.0;
+                        carry_limit_100_duty = 421.0;
                     }
                 }
                 else if (derating_modelNumber.ToString().Contains("830") || derating_modelNumber.ToString().Contains("667") || derating_modelNumber.ToString().Contains("287") || derating_modelNumber.ToString().Contains("233"))
                 {
                     if (Bypassed)
                     {
-                        increase_val = 940.0;
+                        carry_limit_100_duty = 940.0;
                     }
                     else
                     {
-                        increase_val = 436.0;
+                        carry_limit_100_duty = 436.0;
                     }
                 }
                 else if (derating_modelNumber.ToString().Contains("735") || derating_modelNumber.ToString().Contains("590") || derating_modelNumber.ToString().Contains("202") || derating_modelNumber.ToString().Contains("163"))
                 {
                     if (Bypassed)
                     {
-                        increase_val = 835.0;
+                        carry_limit_100_duty = 835.0;
                     }
                     else
                     {
-                        increase_val = 426.0;
+                        carry_limit_100_duty = 426.0;
                     }
                 }
                 else if (derating_modelNumber.ToString().Contains("1250"))
                 {
                     if (Bypassed)
                     {
-                        increase_val = 1130.0;
+                        carry_limit_100_duty = 1130.0;
                     }
 
                 }
@@ -725,28 +725,28 @@ namespace StarterCalculations
                 {
                     if (Bypassed)
                     {
-                        increase_val = 1120.0;
+                        carry_limit_100_duty = 1120.0;
                     }
                 }
                 else if (derating_modelNumber.ToString().Contains("1070"))
                 {
                     if (Bypassed)
                     {
-                        increase_val = 1040.0;
+                        carry_limit_100_duty = 1040.0;
                     }
                 }
                 else if (derating_modelNumber.ToString().Contains("835"))
                 {
                     if (Bypassed)
                     {
-                        increase_val = 835.0;
+                        carry_limit_100_duty = 835.0;
                     }
                 }
                 else if (derating_modelNumber.ToString().Contains("940"))
                 {
                     if (Bypassed)
                     {
-                        increase_val = 940.0;
+                        carry_limit_100_duty = 940.0;
                     }
                 }
 
@@ -761,7 +761,7 @@ namespace StarterCalculations
                 {
                     if (Bypassed)
                     {
-                        get_left_over_output = calc_duty_derated(FLC_result_after_compare_and_lowest_rate, extracted_value, derating_amb_temp, derating_duty_cycle, increase_val, ratedDutyCycleCurrent);
+                        get_left_over_output = calc_duty_derated(FLC_result_after_compare_and_lowest_rate, duty_derating, derating_amb_temp, derating_duty_cycle, carry_limit_100_duty, carry_limit_50_duty);
                         if (get_left_over_output < derating_percent100_60c_busbarcarry_limit)
                         {
                             result = derating_percent100_60c_busbarcarry_limit;
@@ -775,7 +775,7 @@ namespace StarterCalculations
                     {
                         if (derating_duty_cycle <= 50)
                         {
-                            get_left_over_output = calc_duty_derated(FLC_result_after_compare_and_lowest_rate, extracted_value, derating_amb_temp, derating_duty_cycle, increase_val, ratedDutyCycleCurrent);
+                            get_left_over_output = calc_duty_derated(FLC_result_after_compare_and_lowest_rate, duty_derating, derating_amb_temp, derating_duty_cycle, carry_limit_100_duty, carry_limit_50_duty);
                             if (get_left_over_output < derating_percent100_60c_busbarcarry_limit)
                             {
                                 result = derating_percent100_60c_busbarcarry_limit;
@@ -803,23 +803,23 @@ namespace StarterCalculations
                                 case 1134: generalsumlt = 767.0; break;  
                             }
 
-                            summary_get_lt = (FLC_result_after_compare_and_lowest_rate - generalsumlt);
+                            flc_above_100_duty = (FLC_result_after_compare_and_lowest_rate - generalsumlt);
 
                             get_hot_carry_capacity = 0.0;
-                            if (summary_get_lt < 0.0)
+                            if (flc_above_100_duty < 0.0)
                             {
                                 get_hot_carry_capacity = 0.0;
                             }
                             else
                             {
-                                get_hot_carry_capacity = summary_get_lt;
+                                get_hot_carry_capacity = flc_above_100_duty;
                             }
 
-                            stable_time_then_duty = get_hot_carry_capacity / 50.0;
+                            derating_per_duty = get_hot_carry_capacity / 50.0;
 
-                            extracted_value = (derating_duty_cycle - 50.0) * stable_time_then_duty;
+                            duty_derating = (derating_duty_cycle - 50.0) * derating_per_duty;
 
-                            get_left_over_output = calc_duty_derated(FLC_result_after_compare_and_lowest_rate, extracted_value, amb_temp, derating_duty_cycle, increase_val, ratedDutyCycleCurrent);
+                            get_left_over_output = calc_duty_derated(FLC_result_after_compare_and_lowest_rate, duty_derating, amb_temp, derating_duty_cycle, carry_limit_100_duty, carry_limit_50_duty);
                             if (get_left_over_output < derating_percent100_60c_busbarcarry_limit)
                             {
                                 result = derating_percent100_60c_busbarcarry_limit;
@@ -848,16 +848,16 @@ namespace StarterCalculations
             }
             else
             {
-                double Js_Js = 0;
+                double derating_per_degree_100_duty = 0;
                 if (Bypassed)
                 {
                     if (calculated_FLC < AC_carry_limit_100_duty)
                     {
-                        Js_Js = 0.0;
+                        derating_per_degree_100_duty = 0.0;
                     }
                     else
                     {
-                        Js_Js = (calculated_FLC - AC_carry_limit_100_duty) / 10.0;
+                        derating_per_degree_100_duty = (calculated_FLC - AC_carry_limit_100_duty) / 10.0;
                     }
                 }
                 else
@@ -890,33 +890,33 @@ namespace StarterCalculations
 
                     if (check_ampflc < AC_carry_limit_100_duty)
                     {
-                        Js_Js = 0.0;
+                        derating_per_degree_100_duty = 0.0;
                     }
                     else
                     {
-                        Js_Js = (check_ampflc - AC_carry_limit_100_duty) / 10.0;
+                        derating_per_degree_100_duty = (check_ampflc - AC_carry_limit_100_duty) / 10.0;
                     }
                 }
 
                 if (!Bypassed)
                 {
-                    double loweroutputofDFs = 0.0;
+                    double derating_per_degree_50_duty = 0.0;
                     if (calculated_FLC < AC_carry_limit_50_duty)
                     {
-                        loweroutputofDFs = 0.0;
+                        derating_per_degree_50_duty = 0.0;
                     }
                     else
                     {
-                        loweroutputofDFs = (calculated_FLC - AC_carry_limit_50_duty) / 10.0;
+                        derating_per_degree_50_duty = (calculated_FLC - AC_carry_limit_50_duty) / 10.0;
                     }
 
-                    double loweroutputofdataCoveredBy50Dc = (loweroutputofDFs - Js_Js) / 50.0;
-                    double Ia_Ia = Js_Js + loweroutputofdataCoveredBy50Dc * (100.0 - duty_cycle);
-                    hotambientduty_derating = Ia_Ia * (amb_temp - 40.0);
+                    double derating_per_degree_per_duty = (derating_per_degree_50_duty - derating_per_degree_100_duty) / 50.0;
+                    double derating_per_degree = derating_per_degree_100_duty + derating_per_degree_per_duty * (100.0 - duty_cycle);
+                    hotambientduty_derating = derating_per_degree * (amb_temp - 40.0);
                 }
                 else
                 {
-                    hotambientduty_derating = Js_Js * (amb_temp - 40.0);
+                    hotambientduty_derating = derating_per_degree_100_duty * (amb_temp - 40.0);
                 }
                 ambientduty_derating = left_over_output - hotambientduty_derating;
             }
