@@ -928,7 +928,7 @@ namespace StarterCalculations
             double time_betweeen_starts = (3600.0 - starts_per_hour * start_duration) / starts_per_hour;
 
             double start_scaler = scale_factor * flc_arms;
-            double Ks_Ks = vto / form_factor * start_scaler + rt * (start_scaler * start_scaler);
+            double start_power = vto / form_factor * start_scaler + rt * (start_scaler * start_scaler);
 
             rha = CheckRthha(rha);
 
@@ -945,19 +945,19 @@ namespace StarterCalculations
                 list_index_set = 1;
             }
 
-            double z = Ks_Ks / 2.0;
-            double zA = 0;
+            double half_start_power = start_power / 2.0;
+            double heating_power = 0;
             if (list_index_set == 1)
             {
-                zA = z;
+                heating_power = half_start_power;
             }
             else
             {
-                zA = Ks_Ks;
+                heating_power = start_power;
             }
 
-            double os_os = stop_scale_factor * flc_arms;
-            double po_po = (vto / form_factor * os_os + rt * (os_os * os_os));
+            double stop_scaler = stop_scale_factor * flc_arms;
+            double stop_power = (vto / form_factor * stop_scaler + rt * (stop_scaler * stop_scaler));
 
             double ha_temp = 0.0;
             double ch_temp = 0.0;
@@ -969,9 +969,9 @@ namespace StarterCalculations
 
             for (int cycle = 1; cycle <= 10; cycle++)
             {
-                ha_start = (1.0 - Math.Exp(-start_duration / (rha * cha))) * (rha * zA) + ha_temp;
-                ch_start = (1.0 - Math.Exp(-start_duration / (rch * cch))) * (rch * zA) + ch_temp;
-                jc_start = (1.0 - Math.Exp(-start_duration / (rjc1 * cjc1))) * (rjc1 * zA);
+                ha_start = (1.0 - Math.Exp(-start_duration / (rha * cha))) * (rha * heating_power) + ha_temp;
+                ch_start = (1.0 - Math.Exp(-start_duration / (rch * cch))) * (rch * heating_power) + ch_temp;
+                jc_start = (1.0 - Math.Exp(-start_duration / (rjc1 * cjc1))) * (rjc1 * heating_power);
                 if (cycle == 1)
                 {
                     first_ha_start = ha_start;
@@ -983,8 +983,8 @@ namespace StarterCalculations
 
                 double ha_cooled = Math.Exp(-cooling_before_stop / (rha * cha)) * ha_start;
                 double ch_cooled = Math.Exp(-cooling_before_stop / (rch * cch)) * ch_start;
-                double ha_stop = (1.0 - Math.Exp(-stop_time / (rha * cha))) * (rha * po_po) + ha_cooled;
-                double ch_stop = (1.0 - Math.Exp(-stop_time / (rch * cch))) * (rch * po_po) + ch_cooled;
+                double ha_stop = (1.0 - Math.Exp(-stop_time / (rha * cha))) * (rha * stop_power) + ha_cooled;
+                double ch_stop = (1.0 - Math.Exp(-stop_time / (rch * cch))) * (rch * stop_power) + ch_cooled;
                 last_ha_stop = ha_stop;
 
                 ha_temp = Math.Exp(-cooling_after_stop / (rha * cha)) * ha_stop;
@@ -1002,8 +1002,8 @@ namespace StarterCalculations
             double percentag_duty_cycle = duty_cycle / 100.0;
 
             double start_scaler = scale_factor * flc_arms;
-            double important_ControlVar = vto / form_factor * start_scaler + (rt * (start_scaler * start_scaler));
-            double importentControlVar2 = vto / form_factor * flc_arms + (rt * (flc_arms * flc_arms));
+            double start_power = vto / form_factor * start_scaler + (rt * (start_scaler * start_scaler));
+            double run_power = vto / form_factor * flc_arms + (rt * (flc_arms * flc_arms));
             double stop_scaler = flc_arms * stop_scale_factor;
             double stop_power = vto / form_factor * stop_scaler + (rt * (stop_scaler * stop_scaler));
             double normalrunning_duty_cycle = (Number_ofstart_duration * percentag_duty_cycle) - start_duration;
@@ -1020,8 +1020,8 @@ namespace StarterCalculations
 
             for (int cycle = 1; cycle <= 8; cycle++)
             {
-                ha_start = (1.0 - Math.Exp(-start_duration / (rha * cha))) * (rha * important_ControlVar) + ha_temp;
-                ch_start = (1.0 - Math.Exp(-start_duration / (rch * cch))) * (rch * important_ControlVar) + ch_temp;
+                ha_start = (1.0 - Math.Exp(-start_duration / (rha * cha))) * (rha * start_power) + ha_temp;
+                ch_start = (1.0 - Math.Exp(-start_duration / (rch * cch))) * (rch * start_power) + ch_temp;
                 if (cycle == 8)
                 {
                     break;
@@ -1029,8 +1029,8 @@ namespace StarterCalculations
 
                 double ha_before_run = Math.Exp(-normalrunning_duty_cycle / (rha * cha)) * ha_start;
                 double ch_before_run = Math.Exp(-normalrunning_duty_cycle / (rch * cch)) * ch_start;
-                ha_run = (1.0 - Math.Exp(-normalrunning_duty_cycle / (rha * cha))) * (rha * importentControlVar2) + ha_before_run;
-                double ch_run = (1.0 - Math.Exp(-normalrunning_duty_cycle / (rch * cch))) * (rch * importentControlVar2) + ch_before_run;
+                ha_run = (1.0 - Math.Exp(-normalrunning_duty_cycle / (rha * cha))) * (rha * run_power) + ha_before_run;
+                double ch_run = (1.0 - Math.Exp(-normalrunning_duty_cycle / (rch * cch))) * (rch * run_power) + ch_before_run;
 
                 double ha_before_stop = Math.Exp(-stop_time / (rha * cha)) * ha_run;
                 double ch_before_stop = Math.Exp(-stop_time / (rch * cch)) * ch_run;
@@ -1044,12 +1044,12 @@ namespace StarterCalculations
             double jc5_start = 0.0;
             if (!(rjc5 == 0.0 | cjc5 == 0.0))
             {
-                jc5_start = (1.0 - Math.Exp(-start_duration / (rjc5 * cjc5))) * (rjc5 * important_ControlVar);
+                jc5_start = (1.0 - Math.Exp(-start_duration / (rjc5 * cjc5))) * (rjc5 * start_power);
             }
-            double jc4_start = (1.0 - Math.Exp(-start_duration / (rjc4 * cjc4))) * (rjc4 * important_ControlVar);
-            double jc3_start = (1.0 - Math.Exp(-start_duration / (rjc3 * cjc3))) * (rjc3 * important_ControlVar);
-            double jc2_start = (1.0 - Math.Exp(-start_duration / (rjc2 * cjc2))) * (rjc2 * important_ControlVar);
-            double jc1_start = (1.0 - Math.Exp(-start_duration / (rjc1 * cjc1))) * (rjc1 * important_ControlVar);
+            double jc4_start = (1.0 - Math.Exp(-start_duration / (rjc4 * cjc4))) * (rjc4 * start_power);
+            double jc3_start = (1.0 - Math.Exp(-start_duration / (rjc3 * cjc3))) * (rjc3 * start_power);
+            double jc2_start = (1.0 - Math.Exp(-start_duration / (rjc2 * cjc2))) * (rjc2 * start_power);
+            double jc1_start = (1.0 - Math.Exp(-start_duration / (rjc1 * cjc1))) * (rjc1 * start_power);
 
             ts_heatsink_limit_nonbypassed = Math.Max(ambiant_temp + ha_run, Math.Max(ambiant_temp + ha_stop, ambiant_temp + ha_start));
 
