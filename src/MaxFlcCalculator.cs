@@ -1212,7 +1212,7 @@ namespace StarterCalculations
 
         public int CalculateOffTime(int dutyCycle, double startFreq)
         {
-            double duty = (double)dutyCycle / 100.0;
+            double duty = dutyCycle / 100.0;
             return (int)((3600.0 - 3600.0 * duty) / startFreq);
         }
 
@@ -1223,9 +1223,9 @@ namespace StarterCalculations
             double totalRunInterval = power_run * 6.0 * (3600.0 - start_freq * (start_time + stop_time) - start_freq * off_time) / 3600.0;
             modelResult = totalStartInterval + totalRunInterval;
 
-            if (modelResult < (double)6.0 * (power_run + (start_time + stop_time) * power_start / (double)3600.0))
+            if (modelResult < 6.0 * (power_run + (start_time + stop_time) * power_start / 3600.0))
             {
-                modelResult = (double)6.0 * (power_run + (start_time + stop_time) * power_start / (double)3600.0);
+                modelResult = 6.0 * (power_run + (start_time + stop_time) * power_start / 3600.0);
             }
 
             modelResult = modelResult * 1.1 + modelPd;
@@ -1253,21 +1253,21 @@ namespace StarterCalculations
                 if (sixWire && inside_delta_checked)
                 {
                     iec = (((FLCresult + 0.5) * 3.0 / 2.0 - 0.5).ToString("F0")) + " A: AC53b: " + start_ratio.ToString("F1") + "-" + start_time +
-                          ": " + (int)((double)3600.0 / start_freq - start_time);
+                          ": " + (int)(3600.0 / start_freq - start_time);
                 }
                 else if (ModelNumberRG == 287)
                 {
                     iec = full_load_I.ToString("F0") + " A: AC53b: " + start_ratio.ToString("F1") + "-" + start_time+ ": " +
-                            (int)((double)3600.0 / start_freq - start_time);
+                            (int)(3600.0 / start_freq - start_time);
                 }
                 else if (ModelNumberRG == 323)
                 {
                     iec = full_load_I.ToString("F0") + " A: AC53b: " + start_ratio.ToString("F1") + "-" + start_time + ": " +
-                            (int)((double)3600.0 / start_freq - start_time);
+                            (int)(3600.0 / start_freq - start_time);
                 }
                 else
                     iec = FLCresult.ToString("F0") + " A: AC53b: " + start_ratio.ToString("F1") + "-" + start_time + ": " +
-                           (int)((double)3600.0 / start_freq - start_time);
+                           (int)(3600.0 / start_freq - start_time);
             }
             return iec;
         }
