@@ -1168,27 +1168,27 @@ namespace StarterCalculations
         public double CalcMaxHsStartTemp(double vto, double rt, double rthjc, double rthch, double rthha, double tj, double maxFLC, double start_ratio)
         {
             const double rtMultiplier = 91.86;
-            const double square_start_ratio = 2.2;
+            const double form_factor = 2.2;
             const double firstTerm = 120.0;
             const double secondPart = 12.0;
             const double minusPart = 1.0;
-            double caculatedHsStartTemp = ((maxFLC * start_ratio * vto / square_start_ratio) + (maxFLC * maxFLC * start_ratio * start_ratio * rt * rtMultiplier / (firstTerm + secondPart * (start_ratio - minusPart))));
-            double result = tj - caculatedHsStartTemp * (rthjc + rthch + rthha);
+            double start_power = ((maxFLC * start_ratio * vto / form_factor) + (maxFLC * maxFLC * start_ratio * start_ratio * rt * rtMultiplier / (firstTerm + secondPart * (start_ratio - minusPart))));
+            double result = tj - start_power * (rthjc + rthch + rthha);
             return result;
         }
 
         public double CalcMaxHsRunTemp(double vto, double rt, double rthjc, double rthch, double tj, double maxFLC)
         {
             const double multiplier = 0.000013;
-            double caculatedHsRunTemp = maxFLC * maxFLC * multiplier;
-            double result = tj - caculatedHsRunTemp * (rthjc + rthch);
+            double run_power = maxFLC * maxFLC * multiplier;
+            double result = tj - run_power * (rthjc + rthch);
             return result;
         }
 
         public double CalcNormHsRunTemp(double vto, double rt, double rthha, double tj, double maxFLC, double amb_temp)
         {
-            double caculatedHsRunTemp = maxFLC * vto / 2.2 + maxFLC * maxFLC * rt / 2.0;
-            return amb_temp + caculatedHsRunTemp * rthha;
+            double run_power = maxFLC * vto / 2.2 + maxFLC * maxFLC * rt / 2.0;
+            return amb_temp + run_power * rthha;
         }
 
         private double check_continuous_current(double vto, double rt, double tj, double rthha, double rthjc,
