@@ -461,12 +461,11 @@ namespace StarterCalculations
             hsStartTemp = 0.0;
             hsStartTemp_bypass = 0;
 
-            int modelNumber_Dtji = 0;
-            int modelNumber_dtjd = 0;
+            int modelNumber = 0;
 
             double running_finalflc_Scalor = 0.0;
             double running_finalFLCSampleArms_basedrunningFLCScalor = 0.0;
-            double dtjIterator = 0;
+            double final_flc = 0;
 
             if (modelName.Contains("0287E"))
             {
@@ -521,7 +520,7 @@ namespace StarterCalculations
                 running_finalFLCSampleArms_basedrunningFLCScalor = (vto / form_factor) * running_finalflc_Scalor + (rt * (running_finalflc_Scalor * running_finalflc_Scalor));
                 full_load_power = running_finalFLCSampleArms_basedrunningFLCScalor;
 
-                dtjIterator = Flc_control_value_for_reducingInerationTime;
+                final_flc = Flc_control_value_for_reducingInerationTime;
 
             }
             //by pass switched
@@ -568,19 +567,16 @@ namespace StarterCalculations
                 analysed_value = (vto / form_factor) * final_value + (rt * (final_value * final_value));
                 full_load_power = analysed_value;
 
-                dtjIterator = Flc_control_value_for_reducingInerationTimebypass;
+                final_flc = Flc_control_value_for_reducingInerationTimebypass;
             }
 
-            double analysed_value_final = dtjIterator;
-
-            modelNumber_Dtji = convertModelNameToModelNumber(modelName);
-            modelNumber_dtjd = convertModelNameToModelNumber(modelName);
+            modelNumber = convertModelNameToModelNumber(modelName);
 
             if (tabNumber == 0)
             {
-                if (modelNumber_dtjd <= 580)
+                if (modelNumber <= 580)
                 {
-                    if (modelNumber_dtjd <= 276)
+                    if (modelNumber <= 276)
                     {
                         full_load_power *= 1;
                     }
@@ -592,9 +588,9 @@ namespace StarterCalculations
             }
             else
             {
-                if (modelNumber_Dtji <= 580)
+                if (modelNumber <= 580)
                 {
-                    if (modelNumber_Dtji <= 276)
+                    if (modelNumber <= 276)
                     {
                         full_load_power *= 1;
                     }
@@ -605,10 +601,10 @@ namespace StarterCalculations
                 }
             }
 
-            resultFLC = analysed_value_final;
+            resultFLC = final_flc;
             derating_duty_cycle = duty_cycle;
             derating_amb_temp = amb_temp;
-            derating_modelNumber = modelNumber_dtjd;
+            derating_modelNumber = modelNumber;
             derating_Bypassed = Bypassed;
             derating_percent100_60c_busbarcarry_limit = percent100_60c_busbarcarry_limit;
             derating_full_load_flc = resultFLC;
