@@ -932,11 +932,11 @@ namespace StarterCalculations
             double cooling_before_stop = stop_time == 0.0 ? time_betweeen_starts : time_betweeen_starts / 2.0;
             double cooling_after_stop = stop_time == 0.0 ? 0.0 : time_betweeen_starts / 2.0;
 
-            string[] extract_value = { "352", "397", "410", "550", "580", "579", "527", "410", "323", "287" };
+            string[] half_power_models = { "352", "397", "410", "550", "580", "579", "527", "410", "323", "287" };
             int list_index_set = 0;
             int i;
-            for (i = 0; i < extract_value.Length && !(extract_value[i] == current_model_number.ToString()); i++) ;
-            if (i < extract_value.Length)
+            for (i = 0; i < half_power_models.Length && !(half_power_models[i] == current_model_number.ToString()); i++) ;
+            if (i < half_power_models.Length)
             {
                 list_index_set = 1;
             }
